@@ -15,6 +15,7 @@ using Newtonsoft.Json;
 using System.Linq;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using NullValueHandling = Flurl.NullValueHandling;
 
 namespace RalbeTec.Reshare
 {
