@@ -21,6 +21,7 @@ namespace RalbeTec.Reshare
     public abstract class ReshareBaseClient
     {
         private const string TokenHeaderName = "x-okapi-token";
+        private const string TenantHeaderName = "x-okapi-tenant";
         /// <summary>
         /// Shared by all calls through this instance; cleared on any 401 so the next call signs in
         /// again.
@@ -118,9 +119,9 @@ namespace RalbeTec.Reshare
                 .WithHeaders(new
                 {
                     Accept = "application/json",
-                    TenantHeaderName = OkapiTenant,
                     UserAgent = _userAgent
                 })
+                .WithHeader(TenantHeaderName, OkapiTenant)
             );
         }
 
