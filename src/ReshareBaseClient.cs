@@ -126,8 +126,8 @@ namespace RalbeTec.Reshare
         }
 
         /// <summary>
-        /// Signs in only when no token is held; with a call, the token is put on that call's client
-        /// as a header.
+        /// Signs in only when no token is held; with a call, the token is put on that call and its
+        /// client as a header.
         /// </summary>
         private async Task EnsureOkapiTokenAsync(FlurlCall call, string username, string password)
         {
@@ -151,7 +151,10 @@ namespace RalbeTec.Reshare
                             _log.Debug($"Access token acquired for {BaseUri}/{OkapiTenant}/{username}");
                             if (call != null)
                             {
+                                // The call copied the client's headers before this handler ran, so
+                                // a stale token on it is replaced as well.
                                 call.Request.Client.WithHeader(TokenHeaderName, _okapiToken);
+                                call.Request.WithHeader(TokenHeaderName, _okapiToken);
                             }
                         }
                         else
