@@ -128,7 +128,7 @@ namespace RalbeTec.Reshare.Stubs
 
             lock (_tokens)
             {
-                if (request.Headers["x-okapi-token"] == null || !_tokens.Contains(request.Headers["x-okapi-token"]))
+                if (!_tokens.Contains(request.Headers["x-okapi-token"]))
                 {
                     return Reply(context, 401);
                 }
