@@ -119,7 +119,7 @@ namespace RalbeTec.Reshare
                 .WithHeaders(new
                 {
                     Accept = "application/json",
-                    UserAgent = _userAgent
+                    User_Agent = _userAgent
                 })
                 .WithHeader(TenantHeaderName, OkapiTenant)
             );

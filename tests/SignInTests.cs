@@ -29,6 +29,7 @@ namespace RalbeTec.Reshare.Tests
             client.QueryByBibInfo("The");
 
             Assert.Equal(1, _standIn.LoggedLines($"Access token acquired for {_standIn.ApiUrl}"));
+            Assert.NotEqual(0, _standIn.LoggedLines("User-Agent:RalbeTec/Reshare_"));
         }
 
         [Fact]
