@@ -60,7 +60,7 @@ namespace RalbeTec.Reshare
                 .WithHeaders(new
                 {
                     Accept = "application/json",
-                    UserAgent = _userAgent
+                    User_Agent = _userAgent
                 })
             );
         }
