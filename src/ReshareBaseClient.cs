@@ -88,10 +88,10 @@ namespace RalbeTec.Reshare
                         }
 
                         _log.Debug("ReshareBaseClient Headers:");
-                        foreach (var (h, i) in call.Request.Client.Headers)
+                        foreach (var (name, value) in call.Request.Client.Headers)
                         {
                             // The token header value is masked so logs never hold a usable token.
-                            _log.Debug(h + ":" + (string.Equals(h, TokenHeaderName, StringComparison.OrdinalIgnoreCase) ? "********" : i));
+                            _log.Debug(name + ":" + (string.Equals(name, TokenHeaderName, StringComparison.OrdinalIgnoreCase) ? "********" : value));
                         }
 
                         //call authentication delegate

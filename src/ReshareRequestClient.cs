@@ -93,11 +93,11 @@ namespace RalbeTec.Reshare
         {
             // Matches either the simple name or the full display name against assemblies already
             // loaded.
-            var asmbly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => String.Equals(a.GetName().Name, args.Name, StringComparison.OrdinalIgnoreCase) || String.Equals(a.GetName().FullName, args.Name, StringComparison.OrdinalIgnoreCase));
+            var assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => String.Equals(a.GetName().Name, args.Name, StringComparison.OrdinalIgnoreCase) || String.Equals(a.GetName().FullName, args.Name, StringComparison.OrdinalIgnoreCase));
 
-            if (asmbly != null)
+            if (assembly != null)
             {
-                return asmbly;
+                return assembly;
             }
 
             _log.Warn("No match found for assembly " + args.Name + ".");

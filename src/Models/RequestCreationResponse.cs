@@ -12,7 +12,7 @@ namespace RalbeTec.Reshare.Models
         public int Status;
         
         [JsonProperty("message")] 
-        private string message;
+        private string _messageJson;
 
         private Message _message;
         
@@ -30,7 +30,7 @@ namespace RalbeTec.Reshare.Models
                 // read checks again.
                 if (_message == null)
                 {
-                    if (string.IsNullOrWhiteSpace(message))
+                    if (string.IsNullOrWhiteSpace(_messageJson))
                     {
                         return null;
                     }
@@ -42,7 +42,7 @@ namespace RalbeTec.Reshare.Models
                     // message waits on the same lock.
                     lock (JsonConvert.Null)
                     {
-                        _message = JsonConvert.DeserializeObject<Message>(message);
+                        _message = JsonConvert.DeserializeObject<Message>(_messageJson);
                     }
                 }
                 
