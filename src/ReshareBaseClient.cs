@@ -111,8 +111,7 @@ namespace RalbeTec.Reshare
                         if (response.IndexOf("password", StringComparison.OrdinalIgnoreCase) == -1)
                         {
                             _log.Debug("ReShare response received:");
-                            var statusString = await call.Response.GetStringAsync();
-                            _log.Debug(statusString);
+                            _log.Debug(response);
                         }
                     };
                 })
@@ -164,8 +163,7 @@ namespace RalbeTec.Reshare
                     }
                     catch(Exception ex)
                     {
-                        var exMsg = $"ReShare authentication failed: {ex.Message}";
-                        _log.Error(exMsg);
+                        _log.Error($"ReShare authentication failed: {ex.Message}");
                         _log.Debug(ex);
                         // Rethrown unchanged after logging so callers see the original exception.
                         throw;

@@ -116,7 +116,7 @@ namespace RalbeTec.Reshare
             // 0.3 seconds, then 0.6, then 1.2.
             try
             {
-                var result = await ExecuteWithRetries<ReshareRequest>(
+                return await ExecuteWithRetries<ReshareRequest>(
                     async () =>
                     {
                         var jsonResult = await BaseUri.AppendPathSegments("rs", "patronrequests", reshareRequestId).GetStringAsync();
@@ -128,7 +128,6 @@ namespace RalbeTec.Reshare
                         }
                     },
                     response => response != null && response.Hrid != null ? (responseValid: true, null) : (responseValid: false, "HRID is null."));
-                return result;
             }
             catch (AggregateException ex)
             {
